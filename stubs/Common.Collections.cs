@@ -1,4 +1,4 @@
-// Stand-in for the maker's LorsaRa.Common.Collections: named channels over a list and the dynamic property bag of a scene node.
+// Stand-in for the maker's LorsaRa.Common.Collections (no registry serves it): only the members the viewers call.
 using System;
 using System.Collections.Generic;
 

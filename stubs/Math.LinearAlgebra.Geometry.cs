@@ -1,4 +1,4 @@
-// Stand-in for the maker's LorsaRa.Math.LinearAlgebra.Geometry: mesh parameters, channel declarations and point meshes; PolygonMesh fan-triangulates its polygons.
+// Stand-in for the maker's LorsaRa.Math.LinearAlgebra.Geometry (no registry serves it): only the members the viewers call.
 using System.Collections.Generic;
 using System.Linq;
 using LorsaRa.Common.Collections;
@@ -57,12 +57,7 @@ namespace LorsaRa.Math.LinearAlgebra.Geometry
 
     public class SurfaceMeshParameters<T> : ISurfaceMeshParameters<T>, ICurveMeshParameters<T>
     {
-        public SurfaceMeshParameters(
-            SimpleMesher curveMesher,
-            SimpleMesher surfaceMesher,
-            ChannelSetDeclaration<T> curveDomain,
-            ChannelSetDeclaration<T> surfaceDomain,
-            double pointSize)
+        public SurfaceMeshParameters(SimpleMesher curveMesher, SimpleMesher surfaceMesher, ChannelSetDeclaration<T> curveDomain, ChannelSetDeclaration<T> surfaceDomain, double pointSize)
         {
             CurveDomain = curveDomain;
             SurfaceDomain = surfaceDomain;

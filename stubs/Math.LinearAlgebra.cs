@@ -1,4 +1,4 @@
-// Stand-in for the maker's LorsaRa.Math.LinearAlgebra: the vector type and the isoline extraction over a triangle mesh channel.
+// Stand-in for the maker's LorsaRa.Math.LinearAlgebra (no registry serves it): only the members the viewers call.
 using System;
 using System.Collections.Generic;
 using LorsaRa.Math.LinearAlgebra.Functions.Conversions;
@@ -44,13 +44,7 @@ namespace LorsaRa.Math.LinearAlgebra.Functions.Sets
 {
     public static class Isolines
     {
-        public static void FromChannelIsolines(
-            this PolylineMesh mesh,
-            TriangleMesh source,
-            ICurveMeshParameters<Vector3> parameters,
-            string channelName,
-            Func<Vector3, double> conversion,
-            IList<double> isoValues)
+        public static void FromChannelIsolines(this PolylineMesh mesh, TriangleMesh source, ICurveMeshParameters<Vector3> parameters, string channelName, Func<Vector3, double> conversion, IList<double> isoValues)
         {
             var values = source.PointsChannels[channelName].Values;
             var points = mesh.Points;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's LorsaRa.Modelling scene framework: materials, scene nodes with their dynamic properties, node viewers, node views and vertex declarations.
+// Stand-in for the maker's LorsaRa.Modelling (no registry serves it): only the members the viewers call.
 using System.ComponentModel;
 using System.Linq;
 using LorsaRa.Common.Collections;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's LorsaRa.Modelling.Sharpdx.Direct3D9 renderer framework (Direct3D9 set): effect handles, the geometry-property view and the value mesh viewer base.
+// Stand-in for the maker's LorsaRa.Modelling.Sharpdx.Direct3D9 (no registry serves it): only the members the viewers call.
 using System;
 using LorsaRa.Common.Collections;
 using LorsaRa.Math.LinearAlgebra.Geometry;
@@ -58,15 +58,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
 {
     public abstract class ValueMeshViewer<T>
     {
-        protected ValueMeshViewer(
-            string effectPath,
-            int sortOrder,
-            string channelName,
-            Func<T, T> conversion,
-            DisplayType displayType,
-            bool logDisplay,
-            bool useWithTransparency,
-            VertexDeclaration vertexDeclaration)
+        protected ValueMeshViewer(string effectPath, int sortOrder, string channelName, Func<T, T> conversion, DisplayType displayType, bool logDisplay, bool useWithTransparency, VertexDeclaration vertexDeclaration)
         {
             ChannelName = channelName;
             UseWithTransparency = useWithTransparency;
@@ -92,8 +84,7 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
                 return null;
             }
 
-            GetGeometryData(geometry, material, meshParameters, view.SceneViewer, out var vertices, out var usedVerticesLength,
-                out var indices, out var usedIndicesLength, out var singleIndexSize, out var primitiveType);
+            GetGeometryData(geometry, material, meshParameters, view.SceneViewer, out var vertices, out var usedVerticesLength, out var indices, out var usedIndicesLength, out var singleIndexSize, out var primitiveType);
 
             return new Mesh<T>
             {
@@ -112,22 +103,8 @@ namespace LorsaRa.Modelling.Sharpdx.Direct3D9.Viewers.D3
             return SharpDX.Matrix.Identity;
         }
 
-        protected abstract void GetGeometryAndMaterial(
-            ISceneNodeView<T> view,
-            out IGeometry geometry,
-            out IMaterial<T> material,
-            out IMeshParameters<T> meshParameters);
+        protected abstract void GetGeometryAndMaterial(ISceneNodeView<T> view, out IGeometry geometry, out IMaterial<T> material, out IMeshParameters<T> meshParameters);
 
-        protected abstract void GetGeometryData(
-            IGeometry geometry,
-            IMaterial<T> material,
-            IMeshParameters<T> meshParameters,
-            ISceneViewer<T> sceneViewer,
-            out byte[] vertices,
-            out int usedVerticesLength,
-            out byte[] indices,
-            out int usedIndicesLength,
-            out int singleIndexSize,
-            out PrimitiveType primitiveType);
+        protected abstract void GetGeometryData(IGeometry geometry, IMaterial<T> material, IMeshParameters<T> meshParameters, ISceneViewer<T> sceneViewer, out byte[] vertices, out int usedVerticesLength, out byte[] indices, out int usedIndicesLength, out int singleIndexSize, out PrimitiveType primitiveType);
     }
 }

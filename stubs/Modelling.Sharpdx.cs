@@ -1,4 +1,4 @@
-// Stand-in for the maker's LorsaRa.Modelling.Sharpdx renderer framework (Scene set): vertex packing, meshes holding device buffers, and the geometry, value-mesh and isoline viewer bases.
+// Stand-in for the maker's LorsaRa.Modelling.Sharpdx (no registry serves it): only the members the viewers call.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -161,14 +161,7 @@ namespace LorsaRa.Modelling.Sharpdx.Views
 {
     public class VerticesStorage
     {
-        public VerticesStorage(
-            VertexBuffer vertexBuffer,
-            IndexBuffer indexBuffer,
-            int stride,
-            int verticesCount,
-            int primitivesCount,
-            PrimitiveType primitiveType,
-            SharpDX.Direct3D9.VertexDeclaration declaration)
+        public VerticesStorage(VertexBuffer vertexBuffer, IndexBuffer indexBuffer, int stride, int verticesCount, int primitivesCount, PrimitiveType primitiveType, SharpDX.Direct3D9.VertexDeclaration declaration)
         {
             VertexBuffer = vertexBuffer;
             IndexBuffer = indexBuffer;
@@ -385,14 +378,7 @@ namespace LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers
 
             var control = mesh.SceneViewer.SharpDXControl;
             var indices = polyline.Indices;
-            mesh.VerticesStorage = new VerticesStorage(
-                control.CreateVertexBuffer(count, mesh.VertexDeclaration.Stride),
-                control.CreateIndexBuffer(indices.Count),
-                mesh.VertexDeclaration.Stride,
-                count,
-                polyline.ChildrenIndexes.Count,
-                PrimitiveType.LineList,
-                mesh.VertexDeclaration.ToSharpDXVertexDeclaration(control.Device));
+            mesh.VerticesStorage = new VerticesStorage(control.CreateVertexBuffer(count, mesh.VertexDeclaration.Stride), control.CreateIndexBuffer(indices.Count), mesh.VertexDeclaration.Stride, count, polyline.ChildrenIndexes.Count, PrimitiveType.LineList, mesh.VertexDeclaration.ToSharpDXVertexDeclaration(control.Device));
             indices.FillIndices(indices.Count, mesh.VerticesStorage.IndexBuffer);
             return UpdatePoints(polyline, mesh);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the SharpDX.Direct3D9 device API, which no registry serves: no device is driven, buffers are byte arrays and an effect keeps the values set on it.
+// Stand-in for the SharpDX.Direct3D9 device API, which no registry serves: no device is driven.
 using System;
 using System.Collections.Generic;
 using System.IO;

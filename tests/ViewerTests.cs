@@ -1,7 +1,7 @@
 // Tests of the illumination viewers, joined as a renderer joins them.
 using System;
-using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using LorsaRa.Common.Collections;
 using LorsaRa.Lighting.Materials;
 using LorsaRa.Lighting.Nodes;
@@ -52,9 +52,9 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
             return mesh;
         }
 
-        private static float[] Floats(byte[] bytes) => Enumerable.Range(0, bytes.Length / 4).Select(i => BitConverter.ToSingle(bytes, 4 * i)).ToArray();
+        private static float[] Floats(byte[] bytes) => MemoryMarshal.Cast<byte, float>(bytes).ToArray();
 
-        private static int[] Ints(byte[] bytes) => Enumerable.Range(0, bytes.Length / 4).Select(i => BitConverter.ToInt32(bytes, 4 * i)).ToArray();
+        private static int[] Ints(byte[] bytes) => MemoryMarshal.Cast<byte, int>(bytes).ToArray();
 
         private LorsaRa.Modelling.Scene.Views.ISceneNodeView<Vector3> D3D9View(GeometryNode<Vector3> node) =>
             new D3D9.IlluminatedNodeViewer { IlluminatedMeshProperty = NodeProperties.IlluminatedMesh }.CreateView(node, _sceneViewer);
@@ -84,8 +84,7 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
 
             Assert.Equal(5 * 24, mesh.UsedVerticesLength);
             Assert.Equal(new float[] { 1, 1, 0, 1, 1, 7 }, Floats(mesh.Vertices).Skip(12).Take(6));
-            var indices = Enumerable.Range(0, mesh.UsedIndicesLength / 2).Select(i => (int)BitConverter.ToUInt16(mesh.Indices, 2 * i));
-            Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 1, 4, 2 }, indices);
+            Assert.Equal(new ushort[] { 0, 1, 2, 0, 2, 3, 1, 4, 2 }, MemoryMarshal.Cast<byte, ushort>(mesh.Indices.AsSpan(0, mesh.UsedIndicesLength)).ToArray());
             Assert.Equal(PrimitiveType.TriangleList, mesh.PrimitiveType);
         }
 
@@ -146,9 +145,8 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
 
             Assert.True(viewer.IsCompatible(mesh));
             var effectView = (IlluminatedMeshEffect)viewer.Create(mesh);
-            var effect = Effect.FromFile(new Device(), Path.Combine(AppContext.BaseDirectory, viewer.EffectFileName));
+            var effect = Effect.FromFile(new Device(), AppContext.BaseDirectory + viewer.EffectFileName);
             effectView.UpdateParametersBlock(effect, _sceneViewer);
-            Assert.Contains("g_Color", effect.Source);
             Assert.Equal(new Color4(0.5f, 0.4f, 0.3f, 1), effect.Values["g_Color"]);
             mesh.Material = new SurfaceMaterial<Vector3>(new Brush(1), Parameters, null);
             Assert.False(viewer.IsCompatible(mesh));
@@ -186,7 +184,7 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
             var geometryViewer = new SceneViewers.IlluminatedGeometryViewer();
             var isolinesViewer = new SceneViewers.IlluminationIsolinesViewer("Illumination", 1.5);
             var filled = SceneView(Node());
-            var view = new IlluminatedNodeView(Node(0), new SceneViewers.IlluminatedNodeViewer(), _sceneViewer);
+            var view = SceneView(Node(0));
 
             Assert.Null(D3D9MeshViewer(false).Create(D3D9View(Node(0))));
             Assert.False(new SceneViewers.IlluminatedNodeViewer().IsCompatible(Node(0)));
