@@ -1,6 +1,7 @@
 // Stand-in for the maker's LorsaRa.Modelling.Sharpdx (no registry serves it): only the members the viewers call.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using LorsaRa.Math.LinearAlgebra;
 using LorsaRa.Math.LinearAlgebra.Geometry;
@@ -69,9 +70,7 @@ namespace LorsaRa.Modelling.Sharpdx
 
         public static void GetBytesAsFloats(Vector3 value, byte[] buffer, int offset)
         {
-            BitConverter.TryWriteBytes(buffer.AsSpan(offset), (float)value.X1);
-            BitConverter.TryWriteBytes(buffer.AsSpan(offset + 4), (float)value.X2);
-            BitConverter.TryWriteBytes(buffer.AsSpan(offset + 8), (float)value.X3);
+            MemoryMarshal.AsBytes<float>(new[] { (float)value.X1, (float)value.X2, (float)value.X3 }).CopyTo(buffer.AsSpan(offset));
         }
 
         public static RawColor4 ToSharpDXColor(this Vector3 value)
@@ -109,45 +108,15 @@ namespace LorsaRa.Modelling.Sharpdx
 
         public static void FillIndices(IList<int[]> children, out byte[] indices, out int usedIndicesLength, out int singleIndexSize)
         {
-            var count = 0;
-            var max = 0;
-
-            foreach (var child in children)
-            {
-                count += child.Length;
-                max = System.Math.Max(max, child.Length == 0 ? 0 : System.Linq.Enumerable.Max(child));
-            }
-
-            singleIndexSize = max < ushort.MaxValue ? sizeof(ushort) : sizeof(int);
-            usedIndicesLength = count * singleIndexSize;
-            indices = System.Buffers.ArrayPool<byte>.Shared.Rent(usedIndicesLength);
-
-            var offset = 0;
-
-            foreach (var child in children)
-            {
-                foreach (var index in child)
-                {
-                    if (singleIndexSize == sizeof(ushort))
-                    {
-                        BitConverter.TryWriteBytes(indices.AsSpan(offset), (ushort)index);
-                    }
-                    else
-                    {
-                        BitConverter.TryWriteBytes(indices.AsSpan(offset), index);
-                    }
-
-                    offset += singleIndexSize;
-                }
-            }
+            var all = children.SelectMany(child => child).ToArray();
+            singleIndexSize = all.DefaultIfEmpty().Max() < ushort.MaxValue ? sizeof(ushort) : sizeof(int);
+            indices = singleIndexSize == sizeof(int) ? MemoryMarshal.AsBytes<int>(all).ToArray() : MemoryMarshal.AsBytes<ushort>(all.Select(index => (ushort)index).ToArray()).ToArray();
+            usedIndicesLength = indices.Length;
         }
 
         public static void FillIndices(this IList<int> indices, int count, IndexBuffer indexBuffer)
         {
-            for (var i = 0; i < count; i++)
-            {
-                BitConverter.TryWriteBytes(indexBuffer.Data.AsSpan(i * sizeof(int)), indices[i]);
-            }
+            MemoryMarshal.AsBytes<int>(indices.Take(count).ToArray()).CopyTo(indexBuffer.Data);
         }
 
         public static SharpDX.Direct3D9.VertexDeclaration ToSharpDXVertexDeclaration(this VertexDeclaration declaration, Device device)
