@@ -70,7 +70,7 @@ namespace LorsaRa.Modelling.Sharpdx
 
         public static void GetBytesAsFloats(Vector3 value, byte[] buffer, int offset)
         {
-            MemoryMarshal.AsBytes<float>(new[] { (float)value.X1, (float)value.X2, (float)value.X3 }).CopyTo(buffer.AsSpan(offset));
+            MemoryMarshal.Write(buffer.AsSpan(offset), new RawVector3((float)value.X1, (float)value.X2, (float)value.X3));
         }
 
         public static RawColor4 ToSharpDXColor(this Vector3 value)
