@@ -28,11 +28,12 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
     {
         private static readonly ChannelSetDeclaration<Vector3> Domain = new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position);
         private static readonly SurfaceMeshParameters<Vector3> Parameters = new SurfaceMeshParameters<Vector3>(SimpleMesher.FixedCount(10, 0.1), SimpleMesher.FixedCount(10, 0.1), Domain, Domain, 1);
+        private static readonly CurveMaterial<Vector3> Curve = new CurveMaterial<Vector3>(null, new CurveParameters());
         private readonly SceneViewer<Vector3> _sceneViewer = new SceneViewer<Vector3>();
 
-        private static GeometryNode<Vector3> Node(double scale = 1, double opacity = 1)
+        private static GeometryNode<Vector3> Node(double scale = 1, double opacity = 1, IMaterial<Vector3> material = null)
         {
-            var node = new GeometryNode<Vector3>(null, new IlluminationMaterial(new Vector3(0.5, 0.4, 0.3), new Brush(opacity), Parameters, new CurveMaterial<Vector3>(null, Parameters)));
+            var node = new GeometryNode<Vector3>(null, material ?? new IlluminationMaterial(new Vector3(0.5, 0.4, 0.3), new Brush(opacity), Parameters, new CurveMaterial<Vector3>(null, Parameters)));
 
             if (scale != 0)
             {
@@ -50,6 +51,11 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
             mesh.PointsChannels.Add(new Channel<string, Vector3>("Illumination", illumination));
             mesh.PointsChannels.Add(new Channel<string, Vector3>("CompoundIllumination", illumination.Select(v => new Vector3(v.X1, v.X2, 7)).ToList()));
             return mesh;
+        }
+
+        private class CurveParameters : ICurveMeshParameters<Vector3>
+        {
+            public ChannelSetDeclaration<Vector3> CurveDomain => Domain;
         }
 
         private static float[] Floats(byte[] bytes) => MemoryMarshal.Cast<byte, float>(bytes).ToArray();
@@ -135,6 +141,8 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
             node.DP[NodeProperties.IlluminatedMesh] = Mesh(3);
             Assert.True(viewer.Update(mesh, view));
             Assert.Equal(new float[] { 2, 0, 0, 6, 0, 0 }, Floats(mesh.VerticesStorage.VertexBuffer.Data).Skip(24));
+            Assert.Null(viewer.Create(SceneView(Node(1, 1, Curve))));
+            Assert.False(viewer.Update(mesh, SceneView(Node(1, 1, Curve))));
         }
 
         [Fact]
@@ -156,13 +164,19 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
         [Fact]
         public void IsolineEndsLieWhereSummedIlluminationEqualsTheIsoValue()
         {
-            var mesh = new SceneViewers.IlluminationIsolinesViewer("Illumination", 1.5).Create(SceneView(Node()));
+            var viewer = new SceneViewers.IlluminationIsolinesViewer("Illumination", 1.5);
+            var mesh = viewer.Create(SceneView(Node()));
             var ends = Floats(mesh.VerticesStorage.VertexBuffer.Data).Chunk(3).ToList();
 
             Assert.Equal(PrimitiveType.LineList, mesh.VerticesStorage.PrimitiveType);
             Assert.Equal(6, ends.Count);
             Assert.All(ends, end => Assert.Equal(1.5f, end[0] + end[1], 5));
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, Ints(mesh.VerticesStorage.IndexBuffer.Data));
+            foreach (var other in new IMaterial<Vector3>[] { new SurfaceMaterial<Vector3>(null, Parameters, null), Curve })
+            {
+                Assert.Null(viewer.Create(SceneView(Node(1, 1, other))));
+                Assert.False(viewer.Update(mesh, SceneView(Node(1, 1, other))));
+            }
         }
 
         [Fact]
@@ -175,7 +189,7 @@ namespace LorsaRa.Lighting.Sharpdx.Tests
             Assert.False(D3D9MeshViewer(false).IsCompatible(transparent));
             Assert.True(D3D9MeshViewer(true).IsCompatible(transparent));
             Assert.False(D3D9MeshViewer(true).IsCompatible(opaque));
-            Assert.False(D3D9MeshViewer(false).IsCompatible(D3D9View(new GeometryNode<Vector3>(null, new SurfaceMaterial<Vector3>(null, Parameters, null)))));
+            Assert.False(D3D9MeshViewer(false).IsCompatible(D3D9View(Node(0, 1, new SurfaceMaterial<Vector3>(null, Parameters, null)))));
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
          var material = node.Material;
          var geometry = node.Geometry;
 
-         if (node == null || node.IlluminatedMesh == null) {
+         if (node == null || node.IlluminatedMesh == null || !(material.MeshParameters() is ISurfaceMeshParameters<Vector3>)) {
             return null;
          }
 
@@ -68,7 +68,7 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
          var geometry = node.Geometry;
          var meshParameters = material.MeshParameters();
 
-         if (node == null || node.IlluminatedMesh == null) {
+         if (node == null || node.IlluminatedMesh == null || !(meshParameters is ISurfaceMeshParameters<Vector3>)) {
             return false;
          }
 

@@ -55,6 +55,8 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
                 return res;
 
             var smp = m.MeshParameters();
+            if (wm == null || !(smp is ISurfaceMeshParameters<Vector3>))
+                return res;
             var cmp = wm.MeshParameters;
 
             var srcMesh = (smp as ISurfaceMeshParameters<Vector3>).CreateTriangleMesh();
@@ -97,6 +99,8 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
                 return false;
 
             var smp = m.MeshParameters();
+            if (wm == null || !(smp is ISurfaceMeshParameters<Vector3>))
+                return false;
             var cmp = wm.MeshParameters;
 
             var srcMesh = (smp as ISurfaceMeshParameters<Vector3>).CreateTriangleMesh();
