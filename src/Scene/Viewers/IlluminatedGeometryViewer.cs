@@ -35,14 +35,13 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
          var node = (view as LorsaRa.Lighting.Sharpdx.Scene.Views.IlluminatedNodeView);
          var material = node.Material;
          var geometry = node.Geometry;
+         var originalMeshParameters = material.MeshParameters();
 
-         if (node == null || node.IlluminatedMesh == null || !(material.MeshParameters() is ISurfaceMeshParameters<Vector3>)) {
+         if (node == null || node.IlluminatedMesh == null || !(originalMeshParameters is ISurfaceMeshParameters<Vector3>)) {
             return null;
          }
 
          // meshParameters -> trianbleMesh
-         var originalMeshParameters = material.MeshParameters();
-
          var triangleMesh = Math.LinearAlgebra.Geometry.D3.Helper.CreateTriangleMesh(originalMeshParameters as ISurfaceMeshParameters<Vector3>);
          triangleMesh.PointsChannels.Add(new LorsaRa.Common.Collections.Channel<string, Vector3>("Illumination", new System.Collections.Generic.List<Vector3>()));
          node.IlluminatedMesh.Mesh(
