@@ -9,6 +9,7 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
    using LorsaRa.Modelling.Scene.Viewers;
    using LorsaRa.Modelling.Scene.Views;
    using LorsaRa.Modelling.Sharpdx.Views;
+   using LorsaRa.Lighting.Sharpdx.Scene.Views;
    using LorsaRa.Math.LinearAlgebra;
    using LorsaRa.Math.LinearAlgebra.Geometry;
    using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
@@ -27,21 +28,20 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
 
       public override bool IsCompatible(  ISceneNodeView<Vector3> sceneNodeView)
       {
-         return sceneNodeView is LorsaRa.Lighting.Sharpdx.Scene.Views.IlluminatedNodeView;
+         return sceneNodeView is IlluminatedNodeView;
       }
 
       public override Mesh<Vector3> Create(  ISceneNodeView<Vector3> view)
       {
-         var node = (view as LorsaRa.Lighting.Sharpdx.Scene.Views.IlluminatedNodeView);
+         var node = view as IlluminatedNodeView;
          var material = node.Material;
-         var geometry = node.Geometry;
          var originalMeshParameters = material.MeshParameters();
 
          if (node == null || node.IlluminatedMesh == null || !(originalMeshParameters is ISurfaceMeshParameters<Vector3>)) {
             return null;
          }
 
-         // meshParameters -> trianbleMesh
+         // meshParameters -> triangleMesh
          var triangleMesh = Math.LinearAlgebra.Geometry.D3.Helper.CreateTriangleMesh(originalMeshParameters as ISurfaceMeshParameters<Vector3>);
          triangleMesh.PointsChannels.Add(new LorsaRa.Common.Collections.Channel<string, Vector3>("Illumination", new System.Collections.Generic.List<Vector3>()));
          node.IlluminatedMesh.Mesh(
@@ -61,17 +61,16 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
 
       public override bool Update(  Mesh<Vector3> mesh,  ISceneNodeView<Vector3> nodeView)
       {
-         var node = (nodeView as LorsaRa.Lighting.Sharpdx.Scene.Views.IlluminatedNodeView);
+         var node = nodeView as IlluminatedNodeView;
 
          var material = node.Material;
-         var geometry = node.Geometry;
          var meshParameters = material.MeshParameters();
 
          if (node == null || node.IlluminatedMesh == null || !(meshParameters is ISurfaceMeshParameters<Vector3>)) {
             return false;
          }
 
-         // meshParameters -> trianbleMesh
+         // meshParameters -> triangleMesh
          var triangleMesh = Math.LinearAlgebra.Geometry.D3.Helper.CreateTriangleMesh(meshParameters as ISurfaceMeshParameters<Vector3>);
          triangleMesh.PointsChannels.Add(new LorsaRa.Common.Collections.Channel<string, Vector3>("Illumination", new System.Collections.Generic.List<Vector3>()));
          node.IlluminatedMesh.Mesh(

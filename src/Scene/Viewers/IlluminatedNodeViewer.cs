@@ -37,9 +37,7 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
       protected override ISceneNodeView<Vector3> DoCreateView(  ISceneNode<Vector3> node,
                                                                 ISceneViewer<Vector3> sceneViewer)
       {
-         var nodeView = new IlluminatedNodeView(node as IGeometryNode<Vector3>, this,sceneViewer);
-
-         return nodeView;
+         return new IlluminatedNodeView(node as IGeometryNode<Vector3>, this,sceneViewer);
       }
       #endregion
       #endregion
