@@ -1,11 +1,17 @@
 namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
 {
    using LorsaRa.Lighting.Materials;
+   using LorsaRa.Lighting.Sharpdx.Scene.Views;
+   using LorsaRa.Math.LinearAlgebra;
+   using LorsaRa.Modelling.Scene.Materials;
+   using LorsaRa.Modelling.Scene.Views;
    using LorsaRa.Modelling.Sharpdx;
+   using LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers;
+   using LorsaRa.Modelling.Sharpdx.Views;
    using SharpDX.Direct3D9;
    
    
-   public class IlluminatedMeshViewer : LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers.ValueMeshViewer<LorsaRa.Math.LinearAlgebra.Vector3>
+   public class IlluminatedMeshViewer : ValueMeshViewer<Vector3>
    {       
       public IlluminatedMeshViewer(  DisplayType displayType,   bool logDisplay)
          : base("Illumination", v => v, displayType,  logDisplay)
@@ -13,16 +19,16 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
          EffectFileName = "LightMesh.fx";
       }
 
-      public override bool IsCompatible(  LorsaRa.Modelling.Scene.Views.IGeometryView<LorsaRa.Math.LinearAlgebra.Vector3> geometryView)
+      public override bool IsCompatible(  IGeometryView<Vector3> geometryView)
       {
-         return (geometryView.Material as LorsaRa.Lighting.Materials.IIlluminationMaterial) != null && base.IsCompatible(geometryView);
+         return geometryView.Material is IIlluminationMaterial && base.IsCompatible(geometryView);
       }
 
-      public override bool Update(  LorsaRa.Modelling.Scene.Views.IGeometryView<LorsaRa.Math.LinearAlgebra.Vector3> view,  LorsaRa.Modelling.Scene.Materials.IMaterial<LorsaRa.Math.LinearAlgebra.Vector3> material,
-                                    LorsaRa.Modelling.Sharpdx.Views.Effect<LorsaRa.Math.LinearAlgebra.Vector3> brushView)
+      public override bool Update(  IGeometryView<Vector3> view,  IMaterial<Vector3> material,
+                                    Effect<Vector3> brushView)
       {
-         var effectView = (brushView as LorsaRa.Lighting.Sharpdx.Scene.Views.IlluminatedMeshEffect);
-         var illuminationMaterial = (material as LorsaRa.Lighting.Materials.IIlluminationMaterial);
+         var effectView = brushView as IlluminatedMeshEffect;
+         var illuminationMaterial = material as IIlluminationMaterial;
 
          if (effectView == null || illuminationMaterial == null) {
             return false;
@@ -32,10 +38,10 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
          return base.Update(view, material, brushView);
       }
 
-      protected override LorsaRa.Modelling.Sharpdx.Views.Effect<LorsaRa.Math.LinearAlgebra.Vector3> CreateEffect(  LorsaRa.Modelling.Scene.Views.IGeometryView<LorsaRa.Math.LinearAlgebra.Vector3> view)
+      protected override Effect<Vector3> CreateEffect(  IGeometryView<Vector3> view)
       {
-         return new LorsaRa.Lighting.Sharpdx.Scene.Views.IlluminatedMeshEffect(this, view,
-                                                                               MinValue.ToSharpDXVector(), MaxValue.ToSharpDXVector());
+         return new IlluminatedMeshEffect(this, view,
+                                           MinValue.ToSharpDXVector(), MaxValue.ToSharpDXVector());
       }
    }
 }
