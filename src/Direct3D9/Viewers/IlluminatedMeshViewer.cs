@@ -59,7 +59,7 @@ namespace LorsaRa.Lighting.Sharpdx.Direct3D9.Viewers
                 curveMesher: mesher,
                 surfaceMesher: mesher,
                 curveDomain: new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
-                surfaceDomain: new ChannelSetDeclaration<Vector3>(new IChannelDeclaration<Vector3>[] { CommonChannelsD3.Position }),
+                surfaceDomain: new ChannelSetDeclaration<Vector3>(CommonChannelsD3.Position),
                 pointSize: 100
                 );
         }
@@ -150,7 +150,7 @@ namespace LorsaRa.Lighting.Sharpdx.Direct3D9.Viewers
             // Views without a brush are rejected; otherwise the brush's transparency must match
             // UseWithTransparency, so opacity 0.5 is accepted only when UseWithTransparency is
             // true and opacity 1 only when it is false.
-            return brush is null ? false : (brush.Opacity != 1) == UseWithTransparency;
+            return brush is not null && (brush.Opacity != 1) == UseWithTransparency;
         }
 
         protected override void GetGeometryAndMaterial(
@@ -159,13 +159,13 @@ namespace LorsaRa.Lighting.Sharpdx.Direct3D9.Viewers
             out IMaterial<Vector3> material,
             out IMeshParameters<Vector3> meshParameters)
         {
-            var lightApparatusView = view as GeometryPropertyNodeView<Vector3>;
+            var geometryPropertyView = view as GeometryPropertyNodeView<Vector3>;
 
-            var illuminatedMesh = lightApparatusView?.GeometryMesh;
+            var illuminatedMesh = geometryPropertyView?.GeometryMesh;
 
             if (illuminatedMesh != null)
             {
-                material = lightApparatusView.Material;
+                material = geometryPropertyView.Material;
                 meshParameters = material.MeshParameters();
 
                 geometry = illuminatedMesh;
