@@ -40,9 +40,9 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
             var gv = view as GeometryNodeView<DXViews.Mesh<Vector3>, Vector3>;
             var m = gv.ActualMaterial;
             var wm = default(CurveMaterial<Vector3>);
-            if (m is SurfaceMaterial<Vector3>)
+            if (m is SurfaceMaterial<Vector3> sm)
             {
-                wm = (m as SurfaceMaterial<Vector3>).Wire;
+                wm = sm.Wire;
             }
             else
                 wm = m as CurveMaterial<Vector3>;
@@ -84,9 +84,9 @@ namespace LorsaRa.Lighting.Sharpdx.Scene.Viewers
             var gv = view as GeometryNodeView<DXViews.Mesh<Vector3>, Vector3>;
             var m = gv.ActualMaterial;
             var wm = default(CurveMaterial<Vector3>);
-            if (m is SurfaceMaterial<Vector3>)
+            if (m is SurfaceMaterial<Vector3> sm)
             {
-                wm = (m as SurfaceMaterial<Vector3>).Wire;
+                wm = sm.Wire;
             }
             else
                 wm = m as CurveMaterial<Vector3>;
